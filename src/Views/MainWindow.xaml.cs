@@ -1,4 +1,3 @@
-using RENVENIA.Helpers;
 using RENVENIA.Views.Dialogs;
 using RENVENIA.ViewModels;
 using System.Windows;
