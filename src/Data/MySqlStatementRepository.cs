@@ -206,6 +206,46 @@ public class MySqlStatementRepository
     }
 
     /// <summary>
+    /// Writes the application's own columns, everything except its key fields and the refusal and
+    /// cancellation dates. Null values are stored as NULL.
+    /// </summary>
+    public void UpdateStatementDetails(int statementId, bool socialGrant, int? idSocialCategory,
+        decimal? moneyCategory, int? idCategorySocialWork, int? idSocialWork, decimal? averageScore,
+        int sumPoint, string? comment, bool docs, bool reserve)
+    {
+        using (var connection = new MySqlConnection(_connectionString))
+        using (var command = connection.CreateCommand())
+        {
+            connection.Open();
+            command.CommandText = @"
+                    UPDATE Statement
+                    SET SocialGrant = @socialGrant,
+                        IDSocialCategory = @idSocialCategory,
+                        MoneyCategory = @moneyCategory,
+                        IDCategorySocialWork = @idCategorySocialWork,
+                        IDSocialWork = @idSocialWork,
+                        AverageScore = @averageScore,
+                        SumPoint = @sumPoint,
+                        Comment = @comment,
+                        Docs = @docs,
+                        Reserve = @reserve
+                    WHERE IdStatement = @id";
+            command.Parameters.AddWithValue("@socialGrant", socialGrant ? 1 : 0);
+            command.Parameters.AddWithValue("@idSocialCategory", (object?)idSocialCategory ?? DBNull.Value);
+            command.Parameters.AddWithValue("@moneyCategory", (object?)moneyCategory ?? DBNull.Value);
+            command.Parameters.AddWithValue("@idCategorySocialWork", (object?)idCategorySocialWork ?? DBNull.Value);
+            command.Parameters.AddWithValue("@idSocialWork", (object?)idSocialWork ?? DBNull.Value);
+            command.Parameters.AddWithValue("@averageScore", (object?)averageScore ?? DBNull.Value);
+            command.Parameters.AddWithValue("@sumPoint", sumPoint);
+            command.Parameters.AddWithValue("@comment", (object?)comment ?? DBNull.Value);
+            command.Parameters.AddWithValue("@docs", docs ? 1 : 0);
+            command.Parameters.AddWithValue("@reserve", reserve ? 1 : 0);
+            command.Parameters.AddWithValue("@id", statementId);
+            command.ExecuteNonQuery();
+        }
+    }
+
+    /// <summary>
     /// Lists every event with its quota and the count of live applications. Refused and cancelled
     /// applications are excluded inside the join condition, so events with none still appear with a
     /// count of 0.
@@ -313,6 +353,55 @@ public class MySqlStatementRepository
         {
             connection.Open();
             command.CommandText = "DELETE FROM Statement WHERE IdStatement = @id";
+            command.Parameters.AddWithValue("@id", statementId);
+            command.ExecuteNonQuery();
+        }
+    }
+
+    /// <summary>
+    /// Lists live applications (no refusal, no cancellation) whose documents are not received; a
+    /// NULL Docs counts as not received. IdStatement keeps its raw name so callers can find the
+    /// row's key; the other aliases are the headers shown to the user, without dots, since the
+    /// grid's generated columns read a dot as a property path.
+    /// </summary>
+    public DataTable GetUndocumentedStatements()
+    {
+        using (var connection = new MySqlConnection(_connectionString))
+        using (var command = connection.CreateCommand())
+        {
+            command.CommandText = @"
+                    SELECT st.IdStatement,
+                           st.IdStudent AS `№ билета`,
+                           std.FIO AS `ФИО`,
+                           std.EducationalGroup AS `Группа`,
+                           std.Faculty AS `Институт`,
+                           sec.Title AS `Раздел`,
+                           ev.TitleEvent AS `Мероприятие`,
+                           DATE_FORMAT(st.DateOfFiling,'%d.%m.%Y') AS `Дата подачи`
+                    FROM Statement st
+                    JOIN Student std ON st.IdStudent = std.StudentNumber
+                    LEFT JOIN Section sec ON st.IdSection = sec.IDSection
+                    LEFT JOIN Events ev   ON st.IdEvent   = ev.IdEvent
+                    WHERE st.DateRefusal IS NULL AND st.DateCancellation IS NULL
+                      AND (st.Docs IS NULL OR st.Docs = 0)
+                    ORDER BY st.DateOfFiling DESC";
+            connection.Open();
+            var dt = new DataTable();
+            using (var da = new MySqlDataAdapter(command)) da.Fill(dt);
+            return dt;
+        }
+    }
+
+    /// <summary>
+    /// Marks the application's documents as received (Docs = 1). A missing id does nothing.
+    /// </summary>
+    public void MarkDocsReceived(int statementId)
+    {
+        using (var connection = new MySqlConnection(_connectionString))
+        using (var command = connection.CreateCommand())
+        {
+            connection.Open();
+            command.CommandText = "UPDATE Statement SET Docs = 1 WHERE IdStatement = @id";
             command.Parameters.AddWithValue("@id", statementId);
             command.ExecuteNonQuery();
         }

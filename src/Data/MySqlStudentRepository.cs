@@ -111,6 +111,71 @@ public class MySqlStudentRepository
     }
 
     /// <summary>
+    /// Inserts a new student and returns true. Returns false, inserting nothing, when a student
+    /// with the same StudentNumber already exists. Empty values of NULL-able columns are stored as
+    /// NULL; UpdatedAt is left to its default.
+    /// </summary>
+    public bool AddStudent(Student s)
+    {
+        using (var connection = new MySqlConnection(_connectionString))
+        {
+            connection.Open();
+
+            using (var check = connection.CreateCommand())
+            {
+                check.CommandText = "SELECT COUNT(*) FROM Student WHERE StudentNumber = @studentNumber";
+                check.Parameters.AddWithValue("@studentNumber", s.StudentNumber);
+                if (Convert.ToInt64(check.ExecuteScalar()) > 0) return false;
+            }
+
+            using (var command = connection.CreateCommand())
+            {
+                command.CommandText = @"
+                    INSERT INTO Student
+                    (
+                        StudentNumber, FIO, GenitiveFIO, DateOfEntry, EducationalGroup,
+                        AcademicStatus, FinancialStatus, Faculty, Phone,
+                        BankAccountNumber, Bank, PassportSeries, PassportID,
+                        PassportIssuingBy, Registration, PassportIssuingDate,
+                        DateOfBirth, StudentPaid, StudentMustPay
+                    )
+                    VALUES
+                    (
+                        @studentNumber, @fio, @genitiveFio, @dateOfEntry, @group,
+                        @academicStatus, @financialStatus, @faculty, @phone,
+                        @bankAccountNumber, @bank, @passportSeries, @passportId,
+                        @passportIssuingBy, @registration, @passportIssuingDate,
+                        @dateOfBirth, @studentPaid, @studentMustPay
+                    )";
+                command.Parameters.AddWithValue("@studentNumber", s.StudentNumber);
+                command.Parameters.AddWithValue("@fio", s.Fio ?? "");
+                command.Parameters.AddWithValue("@genitiveFio", s.GenitiveFio ?? "");
+                command.Parameters.AddWithValue("@dateOfEntry", (object?)s.DateOfEntry ?? DBNull.Value);
+                command.Parameters.AddWithValue("@group", s.EducationalGroup ?? "");
+                command.Parameters.AddWithValue("@academicStatus", NullIfEmpty(s.AcademicStatus));
+                command.Parameters.AddWithValue("@financialStatus", NullIfEmpty(s.FinancialStatus));
+                command.Parameters.AddWithValue("@faculty", s.Faculty ?? "");
+                command.Parameters.AddWithValue("@phone", NullIfEmpty(s.Phone));
+                command.Parameters.AddWithValue("@bankAccountNumber", NullIfEmpty(s.BankAccountNumber));
+                command.Parameters.AddWithValue("@bank", NullIfEmpty(s.Bank));
+                command.Parameters.AddWithValue("@passportSeries", NullIfEmpty(s.PassportSeries));
+                command.Parameters.AddWithValue("@passportId", NullIfEmpty(s.PassportId));
+                command.Parameters.AddWithValue("@passportIssuingBy", s.PassportIssuingBy ?? "");
+                command.Parameters.AddWithValue("@registration", s.Registration ?? "");
+                command.Parameters.AddWithValue("@passportIssuingDate", (object?)s.PassportIssuingDate ?? DBNull.Value);
+                command.Parameters.AddWithValue("@dateOfBirth", (object?)s.DateOfBirth ?? DBNull.Value);
+                command.Parameters.AddWithValue("@studentPaid", s.StudentPaid);
+                command.Parameters.AddWithValue("@studentMustPay", s.StudentMustPay);
+                command.ExecuteNonQuery();
+            }
+        }
+
+        return true;
+    }
+
+    private static object NullIfEmpty(string? value) => string.IsNullOrEmpty(value) ? DBNull.Value : value;
+
+    /// <summary>
     /// Returns the latest UpdatedAt across all students, or null when the table is empty or every
     /// value is NULL.
     /// </summary>
