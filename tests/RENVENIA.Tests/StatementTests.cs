@@ -34,6 +34,41 @@ public class StatementTests : DbTest
         Assert.Null(_repo.GetStatementForEdit(43));
     }
 
+    [Fact]
+    public void AddStudent_RefusesAnExistingNumber()
+    {
+        var repo = new MySqlStudentRepository(Cs);
+        Assert.True(repo.AddStudent(new Student { StudentNumber = "001", Fio = "Иванова Анна", Faculty = "ИТ", Phone = "" }));
+        Assert.False(repo.AddStudent(new Student { StudentNumber = "001", Fio = "Другой" }));
+        var s = Assert.Single(repo.GetAllStudents());
+        Assert.Equal(("Иванова Анна", "ИТ", null), (s.Fio, s.Faculty, s.Phone));
+    }
+
+    [Fact]
+    public void UpdateStatementDetails_ReadBackForEditing()
+    {
+        AddStudent("001", "Иванова Анна");
+        var id = _repo.CreateStatement(new Statement { DateOfFiling = Now, IdStudent = "001", IdSection = 1, IdEvent = 1, IdEmployee = 1 });
+        _repo.UpdateStatementDetails(id, true, 3, 1500.5m, null, 7, 4.25m, 12, "прим.", true, false);
+        var row = _repo.GetStatementForEdit(id)!;
+        Assert.Equal(new object[] { true, 3, 1500.5m, DBNull.Value, 7, 4.25m, 12, "прим.", true, false },
+            new[] { row["SocialGrant"], row["IDSocialCategory"], row["MoneyCategory"], row["IDCategorySocialWork"], row["IDSocialWork"],
+                    row["AverageScore"], row["SumPoint"], row["Comment"], row["Docs"], row["Reserve"] });
+    }
+
+    [Fact]
+    public void Undocumented_LiveWithoutDocsUntilMarked()
+    {
+        AddStudent("001", "Иванова Анна");
+        AddStatement(1, "001", Now);
+        AddStatement(2, "001", Now, docs: true);
+        AddStatement(3, "001", Now, refused: Now);
+        AddStatement(4, "001", Now, cancelled: Now);
+        Assert.Equal(["1"], Col(_repo.GetUndocumentedStatements(), "IdStatement"));
+        _repo.MarkDocsReceived(1);
+        Assert.Empty(_repo.GetUndocumentedStatements().Rows);
+    }
+
     [Theory]
     [InlineData("all", null, null, null, "all", "4 3 2 1")]
     [InlineData("active", null, null, null, "all", "4 1")]
