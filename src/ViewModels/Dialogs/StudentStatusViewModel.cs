@@ -18,7 +18,7 @@ namespace RENVENIA.ViewModels.Dialogs
 
         public StudentStatusViewModel(string? connectionString)
         {
-            _repo = new MySqlStudentStatusRepository(connectionString ?? "");
+            _repo = new MySqlStudentStatusRepository(connectionString!);
             Load();
         }
 

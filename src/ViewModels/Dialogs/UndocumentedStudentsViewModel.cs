@@ -23,7 +23,7 @@ public partial class UndocumentedStudentsViewModel : ViewModelBase
     // DialogService passes AppState.ConnectionString, which is nullable.
     public UndocumentedStudentsViewModel(string? connectionString)
     {
-        _repository = new MySqlStatementRepository(connectionString ?? "");
+        _repository = new MySqlStatementRepository(connectionString!);
         LoadStatements();
     }
 
