@@ -1,6 +1,5 @@
 using System.Data;
 using System.Windows;
-using System.Windows.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using RENVENIA.Data;
 
@@ -16,8 +15,6 @@ public class MonthCount
 public partial class DashboardViewModel : ViewModelBase
 {
     private readonly DashboardRepository _repo;
-    private readonly DispatcherTimer _timer;
-    private DateTime? _lastUpdatedAt;
 
     [ObservableProperty] private int _totalStudents;
     [ObservableProperty] private int _statementsThisMonth;
@@ -31,35 +28,10 @@ public partial class DashboardViewModel : ViewModelBase
     {
         _repo = new DashboardRepository(connectionString);
 
-        try
-        {
-            _lastUpdatedAt = _repo.GetMaxUpdatedAt();
-        }
-        catch (Exception ex)
-        {
-            MessageBox.Show(ex.Message, "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
-        }
         Load();
 
         // Reloads whenever a student or a statement changes anywhere.
-        _timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(5) };
-        _timer.Tick += (_, _) => CheckForUpdates();
-        _timer.Start();
-    }
-
-    private void CheckForUpdates()
-    {
-        try
-        {
-            var current = _repo.GetMaxUpdatedAt();
-            if (current == _lastUpdatedAt) return;
-            _lastUpdatedAt = current;
-            Load();
-        }
-        catch
-        {
-            // A failed poll is skipped silently; the next tick tries again.
-        }
+        WatchForChanges(_repo.GetMaxUpdatedAt, Load);
     }
 
     private void Load()

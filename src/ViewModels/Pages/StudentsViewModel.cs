@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using System.Windows;
-using System.Windows.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using RENVENIA.Data;
@@ -14,8 +13,6 @@ public partial class StudentsViewModel : ViewModelBase
     private readonly IDialogService _dialogs;
     private readonly Employee _employee;
     private readonly MySqlStudentRepository _repo;
-    private readonly DispatcherTimer _timer;
-    private DateTime? _lastUpdatedAt;
 
     /// <summary>Факультеты для фильтра; первая, пустая строка означает «все».</summary>
     public ObservableCollection<string> Faculties { get; } = new ObservableCollection<string> { "" };
@@ -41,7 +38,6 @@ public partial class StudentsViewModel : ViewModelBase
         {
             foreach (var f in new MySqlFacultyRepository(connectionString).GetAllFaculties())
                 Faculties.Add(f.Title);
-            _lastUpdatedAt = _repo.GetMaxUpdatedAt();
         }
         catch (Exception ex)
         {
@@ -52,24 +48,7 @@ public partial class StudentsViewModel : ViewModelBase
 
         // Other workstations change students too: the list is searched again whenever the latest
         // UpdatedAt in the Student table moves.
-        _timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(5) };
-        _timer.Tick += (_, _) => CheckForUpdates();
-        _timer.Start();
-    }
-
-    private void CheckForUpdates()
-    {
-        try
-        {
-            var current = _repo.GetMaxUpdatedAt();
-            if (current == _lastUpdatedAt) return;
-            _lastUpdatedAt = current;
-            Search();
-        }
-        catch
-        {
-            // A failed poll is skipped silently; the next tick tries again.
-        }
+        WatchForChanges(_repo.GetMaxUpdatedAt, Search);
     }
 
     [RelayCommand]
