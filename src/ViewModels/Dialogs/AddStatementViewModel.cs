@@ -21,7 +21,6 @@ public partial class AddStatementViewModel : ViewModelBase
     /// <summary>Null for a new statement.</summary>
     private readonly int? _statementId;
 
-    private List<SectionItem> _sectionFlags = new List<SectionItem>();
     private List<SocialWork> _allSocialWorks = new List<SocialWork>();
 
     public event Action? RequestClose;
@@ -45,8 +44,9 @@ public partial class AddStatementViewModel : ViewModelBase
     /// <summary>Section and event are chosen only for a new statement; editing keeps them.</summary>
     public bool IsNew => _statementId == null;
 
-    public ObservableCollection<Section> Sections { get; } = new ObservableCollection<Section>();
-    [ObservableProperty] private Section? _selectedSection;
+    /// <summary>Every section with the flags that choose the inputs of the form.</summary>
+    public ObservableCollection<SectionItem> Sections { get; } = new ObservableCollection<SectionItem>();
+    [ObservableProperty] private SectionItem? _selectedSection;
     public ObservableCollection<Event> Events { get; } = new ObservableCollection<Event>();
     [ObservableProperty] private Event? _selectedEvent;
 
@@ -115,7 +115,7 @@ public partial class AddStatementViewModel : ViewModelBase
                        row["EducationalGroup"].ToString() ?? "", row["Faculty"].ToString() ?? "");
 
             int idSection = Convert.ToInt32(row["IdSection"]);
-            SelectedSection = Sections.FirstOrDefault(s => s.IDSection == idSection);
+            SelectedSection = Sections.FirstOrDefault(s => s.Id == idSection);
             int idEvent = Convert.ToInt32(row["IdEvent"]);
             SelectedEvent = Events.FirstOrDefault(e => e.IdEvent == idEvent);
 
@@ -149,8 +149,7 @@ public partial class AddStatementViewModel : ViewModelBase
     {
         try
         {
-            foreach (var s in new MySqlSectionRepository(_connectionString).GetAllSections()) Sections.Add(s);
-            _sectionFlags = ReadSectionFlags();
+            foreach (var s in ReadSections()) Sections.Add(s);
             foreach (var c in new MySqlSocialCategoryRepository(_connectionString).GetVisibleCategories()) SocialCategories.Add(c);
             _allSocialWorks = new MySqlSocialWorkRepository(_connectionString).GetAllSocialWorks();
 
@@ -169,27 +168,28 @@ public partial class AddStatementViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// Reads the flags of every section that choose the inputs of the form, as SectionViewModel does.
+    /// Reads every section with the flags that choose the inputs of the form, as SectionViewModel does.
     /// </summary>
-    private List<SectionItem> ReadSectionFlags()
+    private List<SectionItem> ReadSections()
     {
         var result = new List<SectionItem>();
         using var conn = new MySqlConnection(_connectionString);
         conn.Open();
         using var cmd = conn.CreateCommand();
-        cmd.CommandText = "SELECT IDSection,SocialGrant,SocialCategory,SocialWork,AverageScore,SumPoint,MoneyCategory,IFNULL(Documents,'') FROM Section ORDER BY IDSection";
+        cmd.CommandText = "SELECT IDSection,Title,SocialGrant,SocialCategory,SocialWork,AverageScore,SumPoint,MoneyCategory,IFNULL(Documents,'') FROM Section ORDER BY IDSection";
         using var rd = cmd.ExecuteReader();
         while (rd.Read())
             result.Add(new SectionItem
             {
                 Id = rd.GetInt32(0),
-                SocialGrant = !rd.IsDBNull(1) && rd.GetBoolean(1),
-                SocialCategory = !rd.IsDBNull(2) && rd.GetBoolean(2),
-                SocialWork = !rd.IsDBNull(3) && rd.GetBoolean(3),
-                AverageScore = !rd.IsDBNull(4) && rd.GetBoolean(4),
-                SumPoint = !rd.IsDBNull(5) && rd.GetBoolean(5),
-                MoneyCategory = !rd.IsDBNull(6) && rd.GetBoolean(6),
-                Documents = rd.GetString(7)
+                Title = rd.GetString(1),
+                SocialGrant = !rd.IsDBNull(2) && rd.GetBoolean(2),
+                SocialCategory = !rd.IsDBNull(3) && rd.GetBoolean(3),
+                SocialWork = !rd.IsDBNull(4) && rd.GetBoolean(4),
+                AverageScore = !rd.IsDBNull(5) && rd.GetBoolean(5),
+                SumPoint = !rd.IsDBNull(6) && rd.GetBoolean(6),
+                MoneyCategory = !rd.IsDBNull(7) && rd.GetBoolean(7),
+                Documents = rd.GetString(8)
             });
         return result;
     }
@@ -204,23 +204,22 @@ public partial class AddStatementViewModel : ViewModelBase
 
     // ── Обработчики изменения свойств ─────────────────────────────────────────
 
-    partial void OnSelectedSectionChanged(Section? value)
+    partial void OnSelectedSectionChanged(SectionItem? value)
     {
         Events.Clear();
         SelectedEvent = null;
-        var flags = value == null ? null : _sectionFlags.FirstOrDefault(f => f.Id == value.IDSection);
-        ShowSocialGrant = flags?.SocialGrant ?? false;
-        ShowSocialCategory = flags?.SocialCategory ?? false;
-        ShowSocialWork = flags?.SocialWork ?? false;
-        ShowAverageScore = flags?.AverageScore ?? false;
-        ShowSumPoint = flags?.SumPoint ?? false;
-        ShowMoneyCategory = flags?.MoneyCategory ?? false;
-        SectionDocuments = flags?.Documents ?? "";
+        ShowSocialGrant = value?.SocialGrant ?? false;
+        ShowSocialCategory = value?.SocialCategory ?? false;
+        ShowSocialWork = value?.SocialWork ?? false;
+        ShowAverageScore = value?.AverageScore ?? false;
+        ShowSumPoint = value?.SumPoint ?? false;
+        ShowMoneyCategory = value?.MoneyCategory ?? false;
+        SectionDocuments = value?.Documents ?? "";
         if (value == null) return;
 
         try
         {
-            foreach (var e in new MySqlEventRepository(_connectionString).GetEventsBySection(value.IDSection)) Events.Add(e);
+            foreach (var e in new MySqlEventRepository(_connectionString).GetEventsBySection(value.Id)) Events.Add(e);
         }
         catch (Exception ex)
         {
@@ -339,7 +338,7 @@ public partial class AddStatementViewModel : ViewModelBase
             {
                 DateOfFiling = DateTime.Now,
                 IdStudent = StudentNumber,
-                IdSection = SelectedSection.IDSection,
+                IdSection = SelectedSection.Id,
                 IdEvent = SelectedEvent.IdEvent,
                 IdEmployee = _employeeId
             });
