@@ -172,9 +172,8 @@ namespace RENVENIA.Services
             }
 
             using var report = new FastReport.Report();
-            // This relative path resolves against the current working directory, not the
-            // application folder used for output.
-            report.Load("Reports/Statement.frx");
+            // The report ships in the application folder, whatever the working directory is.
+            report.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Reports", "Statement.frx"));
             report.RegisterData(ds, "Data");
             // The registered source is enabled explicitly before Prepare so the report can use it.
             report.GetDataSource("Statement").Enabled = true;
