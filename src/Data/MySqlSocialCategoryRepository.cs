@@ -4,7 +4,7 @@ using RENVENIA.Models;
 namespace RENVENIA.Data;
 
 /// <summary>
-/// Gives read access to social categories. Hidden categories are never returned.
+/// Gives read access to social categories. A hidden category is returned only when asked for by id.
 /// </summary>
 public class MySqlSocialCategoryRepository
 {
@@ -16,10 +16,11 @@ public class MySqlSocialCategoryRepository
     }
 
     /// <summary>
-    /// Only rows with Visible = 1 are returned. They are sorted by Priority first and then by
-    /// Title, so categories with equal priority appear alphabetically.
+    /// Only rows with Visible = 1 are returned, and the row keepId names even when it is hidden, so
+    /// that a statement being edited keeps its category. They are sorted by Priority first and then
+    /// by Title, so categories with equal priority appear alphabetically.
     /// </summary>
-    public List<SocialCategory> GetVisibleCategories()
+    public List<SocialCategory> GetVisibleCategories(int? keepId = null)
     {
         var result = new List<SocialCategory>();
         using (var connection = new MySqlConnection(_connectionString))
@@ -29,8 +30,9 @@ public class MySqlSocialCategoryRepository
                     SELECT ID, Title, FullTitle, Priority, Point, Money,
                            OldCategory, Visible
                     FROM SocialCategory
-                    WHERE Visible = 1
+                    WHERE Visible = 1 OR ID = @keepId
                     ORDER BY Priority, Title";
+            command.Parameters.AddWithValue("@keepId", (object?)keepId ?? DBNull.Value);
             command.Connection.Open();
             using (var reader = command.ExecuteReader())
                 while (reader.Read())

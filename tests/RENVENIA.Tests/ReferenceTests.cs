@@ -60,7 +60,7 @@ public class ReferenceTests : DbTest
     }
 
     [Fact]
-    public void SocialCategories_VisibleByPriorityThenTitle()
+    public void SocialCategories_VisibleByPriorityThenTitle_PlusTheKeptOne()
     {
         Exec(@"INSERT INTO SocialCategory (ID, Title, Priority, Point, Money, Visible) VALUES
                (1, 'Сироты', 1, 10, 5000.50, 1), (2, 'Инвалиды', 1, 8, NULL, 1),
@@ -68,6 +68,8 @@ public class ReferenceTests : DbTest
         var list = new MySqlSocialCategoryRepository(Cs).GetVisibleCategories();
         Assert.Equal(["Инвалиды", "Сироты", "Многодетные"], list.Select(c => c.Title));
         Assert.Equal([null, 5000.50m, null], list.Select(c => c.Money));
+        // A statement being edited keeps its hidden category.
+        Assert.Equal(["Скрытая", "Инвалиды", "Сироты", "Многодетные"], new MySqlSocialCategoryRepository(Cs).GetVisibleCategories(3).Select(c => c.Title));
     }
 
     [Fact]

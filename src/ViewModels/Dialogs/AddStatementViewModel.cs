@@ -20,6 +20,8 @@ public partial class AddStatementViewModel : ViewModelBase
     private readonly int _employeeId;
     /// <summary>Null for a new statement.</summary>
     private readonly int? _statementId;
+    /// <summary>The statement that this form's first save created, updated by any later save.</summary>
+    private int? _createdId;
 
     private List<SocialWork> _allSocialWorks = new List<SocialWork>();
 
@@ -100,7 +102,6 @@ public partial class AddStatementViewModel : ViewModelBase
     {
         _connectionString = connectionString!;
         _statementId = statementId;
-        LoadLookups();
 
         try
         {
@@ -110,6 +111,9 @@ public partial class AddStatementViewModel : ViewModelBase
                 MessageBox.Show("Заявление не найдено.", "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
+            // The statement's own category stays offered when it has since been hidden, so an unchanged save keeps it.
+            int? idCategory = NullableInt(row["IDSocialCategory"]);
+            LoadLookups(idCategory);
 
             SetStudent(row["IdStudent"].ToString() ?? "", row["FIO"].ToString() ?? "",
                        row["EducationalGroup"].ToString() ?? "", row["Faculty"].ToString() ?? "");
@@ -120,7 +124,6 @@ public partial class AddStatementViewModel : ViewModelBase
             SelectedEvent = Events.FirstOrDefault(e => e.IdEvent == idEvent);
 
             SocialGrant = Convert.ToBoolean(row["SocialGrant"]);
-            int? idCategory = NullableInt(row["IDSocialCategory"]);
             SelectedSocialCategory = SocialCategories.FirstOrDefault(c => c.ID == idCategory);
             MoneyCategory = row["MoneyCategory"] is DBNull ? "" : Convert.ToDecimal(row["MoneyCategory"]).ToString(CultureInfo.InvariantCulture);
             // The category is set first: it refills SocialWorks, from which the work is chosen.
@@ -145,12 +148,12 @@ public partial class AddStatementViewModel : ViewModelBase
 
     // ── Загрузка ──────────────────────────────────────────────────────────────
 
-    private void LoadLookups()
+    private void LoadLookups(int? keepCategoryId = null)
     {
         try
         {
             foreach (var s in ReadSections()) Sections.Add(s);
-            foreach (var c in new MySqlSocialCategoryRepository(_connectionString).GetVisibleCategories()) SocialCategories.Add(c);
+            foreach (var c in new MySqlSocialCategoryRepository(_connectionString).GetVisibleCategories(keepCategoryId)) SocialCategories.Add(c);
             _allSocialWorks = new MySqlSocialWorkRepository(_connectionString).GetAllSocialWorks();
 
             using var conn = new MySqlConnection(_connectionString);
@@ -334,7 +337,7 @@ public partial class AddStatementViewModel : ViewModelBase
         try
         {
             var repo = new MySqlStatementRepository(_connectionString);
-            int id = _statementId ?? repo.CreateStatement(new Statement
+            int id = _statementId ?? _createdId ?? repo.CreateStatement(new Statement
             {
                 DateOfFiling = DateTime.Now,
                 IdStudent = StudentNumber,
@@ -342,6 +345,7 @@ public partial class AddStatementViewModel : ViewModelBase
                 IdEvent = SelectedEvent.IdEvent,
                 IdEmployee = _employeeId
             });
+            _createdId = id;
             repo.UpdateStatementDetails(id, SocialGrant, SelectedSocialCategory?.ID, money,
                 SelectedSwCategory?.Id, SelectedSocialWork?.ID, score, SumPoint,
                 string.IsNullOrWhiteSpace(Comment) ? null : Comment.Trim(), Docs, Reserve);
