@@ -48,7 +48,7 @@ namespace RENVENIA
             // A missing or non-numeric Port or LocalPort makes Parse throw here and aborts startup
             // before any window opens.
             _tunnel = new RENVENIA.Services.SshTunnelService(
-                ssh["Host"]!, int.Parse(ssh["Port"]!), ssh["User"]!, ssh["Password"]!,
+                ssh["Host"]!, int.Parse(ssh["Port"]!), ssh["User"]!, ssh["Password"]!, ssh["HostKey"]!,
                 uint.Parse(ssh["LocalPort"]!), 3306);
 
             var loginVm = new LoginViewModel(

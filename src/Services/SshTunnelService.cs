@@ -11,16 +11,29 @@ namespace RENVENIA.Services
         private readonly SshClient _client;
         private readonly ForwardedPortLocal _port;
 
-        public SshTunnelService(string host, int sshPort, string user, string password,
+        /// <param name="hostKey">The SHA256 fingerprint of the host's key as "ssh-keygen -lf"
+        /// prints it ("SHA256:..."); a host with any other key is refused before the password is
+        /// sent.</param>
+        public SshTunnelService(string host, int sshPort, string user, string password, string hostKey,
                                 uint localPort, uint remotePort)
         {
             _client = new SshClient(host, sshPort, user, password);
-            // A failed connection throws from the constructor before any port is added.
-            _client.Connect();
+            _client.HostKeyReceived += (_, e) => e.CanTrust = "SHA256:" + e.FingerPrintSHA256 == hostKey;
+            try
+            {
+                // A failed connection throws before any port is added.
+                _client.Connect();
 
-            _port = new ForwardedPortLocal("127.0.0.1", localPort, "127.0.0.1", remotePort);
-            _client.AddForwardedPort(_port);
-            _port.Start();
+                _port = new ForwardedPortLocal("127.0.0.1", localPort, "127.0.0.1", remotePort);
+                _client.AddForwardedPort(_port);
+                _port.Start();
+            }
+            catch
+            {
+                // No instance reaches the caller, so the connection is closed here.
+                Dispose();
+                throw;
+            }
         }
 
         public void Dispose()
