@@ -164,44 +164,56 @@ public class MySqlStatementRepository
         {
             connection.Open();
 
-            // The new id is one more than the current maximum, or 1 for an empty table. For
-            // example, with a maximum of 41 the new id is 42.
-            maxIdCommand.CommandText = "SELECT IFNULL(MAX(IdStatement), 0) + 1 FROM Statement";
-            var nextId = Convert.ToInt32(maxIdCommand.ExecuteScalar());
-            s.IdStatement = nextId; // ✅ записываем обратно
+            // Creations take this named lock in turn, so no two read the same maximum. The
+            // session goes back to the pool open, so the lock is released here, also on failure.
+            using (var lockCommand = new MySqlCommand("SELECT GET_LOCK('RENVENIA.CreateStatement', 30)", connection))
+                lockCommand.ExecuteScalar();
+            try
+            {
+                // The new id is one more than the current maximum, or 1 for an empty table. For
+                // example, with a maximum of 41 the new id is 42.
+                maxIdCommand.CommandText = "SELECT IFNULL(MAX(IdStatement), 0) + 1 FROM Statement";
+                var nextId = Convert.ToInt32(maxIdCommand.ExecuteScalar());
+                s.IdStatement = nextId; // ✅ записываем обратно
 
-            // Only the key fields are inserted. Points, category, docs and refusal or cancellation
-            // dates are left to the table's defaults.
-            command.CommandText = @"
-                    INSERT INTO Statement
-                    (
-                        IdStatement,
-                        DateOfFiling,
-                        IdStudent,
-                        IdSection,
-                        IdEvent,
-                        IdEmployee
-                    )
-                    VALUES
-                    (
-                        @IdStatement,
-                        @DateOfFiling,
-                        @IdStudent,
-                        @IdSection,
-                        @IdEvent,
-                        @IdEmployee
-                    );";
+                // Only the key fields are inserted. Points, category, docs and refusal or cancellation
+                // dates are left to the table's defaults.
+                command.CommandText = @"
+                        INSERT INTO Statement
+                        (
+                            IdStatement,
+                            DateOfFiling,
+                            IdStudent,
+                            IdSection,
+                            IdEvent,
+                            IdEmployee
+                        )
+                        VALUES
+                        (
+                            @IdStatement,
+                            @DateOfFiling,
+                            @IdStudent,
+                            @IdSection,
+                            @IdEvent,
+                            @IdEmployee
+                        );";
 
-            command.Parameters.AddWithValue("@IdStatement", s.IdStatement);
-            command.Parameters.AddWithValue("@DateOfFiling", s.DateOfFiling);
-            command.Parameters.AddWithValue("@IdStudent", s.IdStudent);
-            command.Parameters.AddWithValue("@IdSection", s.IdSection);
-            command.Parameters.AddWithValue("@IdEvent", s.IdEvent);
-            command.Parameters.AddWithValue("@IdEmployee", s.IdEmployee);
+                command.Parameters.AddWithValue("@IdStatement", s.IdStatement);
+                command.Parameters.AddWithValue("@DateOfFiling", s.DateOfFiling);
+                command.Parameters.AddWithValue("@IdStudent", s.IdStudent);
+                command.Parameters.AddWithValue("@IdSection", s.IdSection);
+                command.Parameters.AddWithValue("@IdEvent", s.IdEvent);
+                command.Parameters.AddWithValue("@IdEmployee", s.IdEmployee);
 
-            command.ExecuteNonQuery();
+                command.ExecuteNonQuery();
 
-            return s.IdStatement;
+                return s.IdStatement;
+            }
+            finally
+            {
+                using var unlockCommand = new MySqlCommand("DO RELEASE_LOCK('RENVENIA.CreateStatement')", connection);
+                unlockCommand.ExecuteNonQuery();
+            }
         }
     }
 

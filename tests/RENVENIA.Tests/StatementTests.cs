@@ -32,6 +32,11 @@ public class StatementTests : DbTest
         Assert.Equal(new object[] { filed, 2, 3, false, 0, "Иванова Анна", "ИТ-21" },
             new[] { row["DateOfFiling"], row["IdSection"], row["IdEvent"], row["Docs"], row["SumPoint"], row["FIO"], row["EducationalGroup"] });
         Assert.Null(_repo.GetStatementForEdit(43));
+        // Statements created at the same time each get their own next id.
+        var creations = Enumerable.Range(0, 16).Select(_ => Task.Factory.StartNew(() => _repo.CreateStatement(
+            new Statement { DateOfFiling = filed, IdStudent = "001", IdSection = 2, IdEvent = 3, IdEmployee = 1 }),
+            TaskCreationOptions.LongRunning)).ToArray();
+        Assert.Equal(Enumerable.Range(43, 16), Task.WhenAll(creations).Result.Order());
     }
 
     [Fact]
