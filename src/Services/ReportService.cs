@@ -36,8 +36,9 @@ namespace RENVENIA.Services
         }
 
         /// <summary>
-        /// Cancelling the dialog stops printing. Otherwise the file goes to the shell "print" verb
-        /// with a hidden window.
+        /// Cancelling the dialog stops printing. Otherwise the file goes, once per chosen copy, to
+        /// the shell "printto" verb with the chosen printer, or to the "print" verb (the default
+        /// printer) where its handler offers no "printto", with a hidden window.
         /// </summary>
         public void PrintStatementDirect(int idStatement)
         {
@@ -45,13 +46,19 @@ namespace RENVENIA.Services
             if (path == null) return;
             var dialog = new PrintDialog();
             if (!(dialog.ShowDialog() == true)) return;
-            Process.Start(new ProcessStartInfo
+            bool printTo = new ProcessStartInfo(path).Verbs.Contains("printto", StringComparer.OrdinalIgnoreCase);
+            for (int copy = 0; copy < (dialog.PrintTicket.CopyCount ?? 1); copy++)
             {
-                FileName = path,
-                Verb = "print",
-                UseShellExecute = true,
-                WindowStyle = ProcessWindowStyle.Hidden
-            });
+                var start = new ProcessStartInfo
+                {
+                    FileName = path,
+                    Verb = printTo ? "printto" : "print",
+                    UseShellExecute = true,
+                    WindowStyle = ProcessWindowStyle.Hidden
+                };
+                if (printTo) start.ArgumentList.Add(dialog.PrintQueue.FullName);
+                Process.Start(start);
+            }
         }
 
         /// <summary>
