@@ -114,9 +114,10 @@ namespace RENVENIA
 
             if (result != System.Windows.MessageBoxResult.Yes) return;
 
+            UpdateProgressWindow? progressWin = null;
             try
             {
-                var progressWin = new UpdateProgressWindow();
+                progressWin = new UpdateProgressWindow();
                 progressWin.Show();
 
                 // SetProgress marshals to the window's thread itself, so the callback may run on
@@ -129,6 +130,7 @@ namespace RENVENIA
             }
             catch (Exception ex)
             {
+                progressWin?.Close();
                 System.Windows.MessageBox.Show($"Ошибка при обновлении:\n{ex.Message}",
                     "Обновление", System.Windows.MessageBoxButton.OK,
                     System.Windows.MessageBoxImage.Error);

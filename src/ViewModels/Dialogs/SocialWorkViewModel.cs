@@ -368,10 +368,10 @@ namespace RENVENIA.ViewModels.Dialogs
                 cmd.Parameters.AddWithValue("@id", _editingWorkId);
                 cmd.ExecuteNonQuery();
                 WorkStatusMessage = "Удалено.";
-                if (SelectedCategory != null) LoadWorks(SelectedCategory.Id);
-                // This runs after the reload, which may have selected another item. The form
-                // fields and _editingWorkId end up cleared regardless.
+                // Cleared before the reload, so the item that the reload selects fills the form
+                // and _editingWorkId.
                 ClearWorkFields();
+                if (SelectedCategory != null) LoadWorks(SelectedCategory.Id);
             }
             catch (Exception ex)
             {
