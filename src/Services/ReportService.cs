@@ -47,18 +47,16 @@ namespace RENVENIA.Services
             var dialog = new PrintDialog();
             if (!(dialog.ShowDialog() == true)) return;
             bool printTo = new ProcessStartInfo(path).Verbs.Contains("printto", StringComparer.OrdinalIgnoreCase);
-            for (int copy = 0; copy < (dialog.PrintTicket.CopyCount ?? 1); copy++)
+            var start = new ProcessStartInfo
             {
-                var start = new ProcessStartInfo
-                {
-                    FileName = path,
-                    Verb = printTo ? "printto" : "print",
-                    UseShellExecute = true,
-                    WindowStyle = ProcessWindowStyle.Hidden
-                };
-                if (printTo) start.ArgumentList.Add(dialog.PrintQueue.FullName);
+                FileName = path,
+                Verb = printTo ? "printto" : "print",
+                UseShellExecute = true,
+                WindowStyle = ProcessWindowStyle.Hidden
+            };
+            if (printTo) start.ArgumentList.Add(dialog.PrintQueue.FullName);
+            for (int copy = 0; copy < (dialog.PrintTicket.CopyCount ?? 1); copy++)
                 Process.Start(start);
-            }
         }
 
         /// <summary>
