@@ -61,7 +61,7 @@ namespace RENVENIA.ViewModels.Dialogs
                         FullTitle   = r.IsDBNull(2) ? "" : r.GetString(2),
                         Priority    = r.IsDBNull(3) ? 0  : r.GetInt32(3),
                         Point       = r.IsDBNull(4) ? 0  : r.GetInt32(4),
-                        Money       = r.IsDBNull(5) ? (decimal?)null : r.GetDecimal(5),
+                        Money       = r.IsDBNull(5) ? null : r.GetDecimal(5),
                         Documents   = r.IsDBNull(6) ? "" : r.GetString(6),
                         OldCategory = !r.IsDBNull(7) && r.GetBoolean(7),
                         Visible     = r.IsDBNull(8) || r.GetBoolean(8),
@@ -125,7 +125,7 @@ namespace RENVENIA.ViewModels.Dialogs
             int point    = 0; int.TryParse(CatPoint.Trim(), out point);
             decimal money = 0;
             // A comma is treated as the decimal point, so "1500,5" and "1500.5" both give 1500.5.
-            bool hasMolel = decimal.TryParse(CatMoney.Trim().Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out money);
+            bool hasMoney = decimal.TryParse(CatMoney.Trim().Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out money);
 
             try
             {
@@ -156,7 +156,7 @@ namespace RENVENIA.ViewModels.Dialogs
                 cmd.Parameters.AddWithValue("@Pt",  point);
                 cmd.Parameters.AddWithValue("@D",   CatDocuments.Trim());
                 // A blank or unparsable amount is stored as NULL, never as 0.
-                cmd.Parameters.AddWithValue("@M",   hasMolel && !string.IsNullOrWhiteSpace(CatMoney) ? (object)money : DBNull.Value);
+                cmd.Parameters.AddWithValue("@M",   hasMoney && !string.IsNullOrWhiteSpace(CatMoney) ? (object)money : DBNull.Value);
                 cmd.Parameters.AddWithValue("@OC",  OldCategory ? 1 : 0);
                 cmd.Parameters.AddWithValue("@V",   Visible     ? 1 : 0);
                 cmd.Parameters.AddWithValue("@AM",  AllowMultiple ? 1 : 0);
@@ -210,7 +210,7 @@ namespace RENVENIA.ViewModels.Dialogs
             CatPoint    = value.Point.ToString();
             // Shows at most two decimals, so 1500.50 appears as "1500.5". The separator follows
             // the current culture, and Save accepts either separator.
-            CatMoney    = value.Money.HasValue ? ((decimal)value.Money.Value).ToString("0.##") : "";
+            CatMoney    = value.Money.HasValue ? value.Money.Value.ToString("0.##") : "";
             CatDocuments= value.Documents;
             OldCategory = value.OldCategory;
             Visible     = value.Visible;
