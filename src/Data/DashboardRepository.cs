@@ -137,21 +137,21 @@ public class DashboardRepository
 
         cmd.CommandText =
             "SELECT COUNT(*) FROM Statement WHERE DateOfFiling >= DATE_SUB(NOW(), INTERVAL 7 DAY)";
-        var nc = Convert.ToInt32(cmd.ExecuteScalar());
-        if (nc > 0) list.Add(($"Новых заявлений за 7 дней: {nc}", nc));
+        var newCount = Convert.ToInt32(cmd.ExecuteScalar());
+        if (newCount > 0) list.Add(($"Новых заявлений за 7 дней: {newCount}", newCount));
 
         cmd.CommandText =
             @"SELECT COUNT(*) FROM Statement
                     WHERE DateRefusal IS NULL AND DateCancellation IS NULL
                     AND DateOfFiling <= DATE_SUB(NOW(), INTERVAL 14 DAY)";
-        var nc2 = Convert.ToInt32(cmd.ExecuteScalar());
-        if (nc2 > 0) list.Add(($"Ожидают решения 14+ дней: {nc2}", nc2));
+        var waitingCount = Convert.ToInt32(cmd.ExecuteScalar());
+        if (waitingCount > 0) list.Add(($"Ожидают решения 14+ дней: {waitingCount}", waitingCount));
 
         cmd.CommandText =
             @"SELECT COUNT(DISTINCT IdStudent) FROM Statement
                     WHERE Docs=0 AND DateRefusal IS NULL AND DateCancellation IS NULL";
-        int nc3 = Convert.ToInt32(cmd.ExecuteScalar());
-        if (nc3 > 0) list.Add(($"Студентов без документов: {nc3}", nc3));
+        int withoutDocsCount = Convert.ToInt32(cmd.ExecuteScalar());
+        if (withoutDocsCount > 0) list.Add(($"Студентов без документов: {withoutDocsCount}", withoutDocsCount));
 
         return list;
     }
