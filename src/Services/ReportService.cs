@@ -85,7 +85,7 @@ namespace RENVENIA.Services
             // student drops the row, which shows as "not found". Faculty is matched by title. The
             // amount comes from the statement's MoneyCategory first, then the category's Money,
             // then 0.
-            using var reader = new MySqlCommand(@"
+            using var command = new MySqlCommand(@"
                     SELECT st.FIO,
                            st.EducationalGroup,
                            COALESCE(sc.Title, '') AS Category,
@@ -99,8 +99,8 @@ namespace RENVENIA.Services
                     LEFT JOIN Faculty        f  ON st.Faculty         = f.Title
                     LEFT JOIN Events         e  ON s.IdEvent          = e.IdEvent
                     WHERE s.IdStatement = @id", conn);
-            reader.Parameters.AddWithValue("@id", idStatement);
-            using var r = reader.ExecuteReader();
+            command.Parameters.AddWithValue("@id", idStatement);
+            using var r = command.ExecuteReader();
             if (!r.Read())
             {
                 MessageBox.Show("Заявление не найдено.", "Печать", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -196,9 +196,9 @@ namespace RENVENIA.Services
 
             // Output goes under the application folder, not the temp folder. The file name depends
             // only on the id, so each export of a statement overwrites the previous one.
-            string tempDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Reports");
-            if (!Directory.Exists(tempDir)) Directory.CreateDirectory(tempDir);
-            string outputPath = Path.Combine(tempDir, $"Statement_{idStatement}.html");
+            string reportsDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Reports");
+            if (!Directory.Exists(reportsDir)) Directory.CreateDirectory(reportsDir);
+            string outputPath = Path.Combine(reportsDir, $"Statement_{idStatement}.html");
             report.Export(htmlExport, outputPath);
 
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo

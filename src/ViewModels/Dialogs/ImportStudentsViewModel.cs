@@ -203,8 +203,8 @@ namespace RENVENIA.ViewModels.Dialogs
                 // UseAffectedRows makes ON DUPLICATE KEY UPDATE report 1 for an insert, 2 for an
                 // update and 0 for an unchanged row. Without it the driver reports found rows, so
                 // an unchanged row returns 1 and would be counted as inserted.
-                var connBuilder = new MySqlConnectionStringBuilder(_connectionString) { UseAffectedRows = true }.ConnectionString;
-                using var conn = new MySqlConnection(connBuilder);
+                var importConnectionString = new MySqlConnectionStringBuilder(_connectionString) { UseAffectedRows = true }.ConnectionString;
+                using var conn = new MySqlConnection(importConnectionString);
                 conn.Open();
 
                 int ins = 0, upd = 0, unch = 0, err = 0, proc = 0;
