@@ -174,7 +174,7 @@ public class MySqlStatementRepository
                 // example, with a maximum of 41 the new id is 42.
                 maxIdCommand.CommandText = "SELECT IFNULL(MAX(IdStatement), 0) + 1 FROM Statement";
                 var nextId = Convert.ToInt32(maxIdCommand.ExecuteScalar());
-                s.IdStatement = nextId; // ✅ записываем обратно
+                s.IdStatement = nextId; // записываем обратно
 
                 // Only the key fields are inserted. Points, category, docs and refusal or cancellation
                 // dates are left to the table's defaults.
